@@ -684,10 +684,13 @@ namespace PELSAVEL.TopCoins
                                         sales = sales,
                                     };
                                     //下载图片
-                                    Image img = Image.FromStream(WebRequest.Create(newProduct.image).GetResponse().GetResponseStream());
-                                    // The 100×100 thumbnail matches the 100-pixel row height set
-                                    // in the constructor.
-                                    newProduct.LocalImage = img.GetThumbnailImage(100, 100, null, IntPtr.Zero);
+                                    using (WebResponse response = WebRequest.Create(newProduct.image).GetResponse())
+                                    {
+                                        Image img = Image.FromStream(response.GetResponseStream());
+                                        // The 100×100 thumbnail matches the 100-pixel row height set
+                                        // in the constructor.
+                                        newProduct.LocalImage = img.GetThumbnailImage(100, 100, null, IntPtr.Zero);
+                                    }
 
                                     newProduct.coins = coin.ToString();
                                     newProduct.left = count;
