@@ -685,8 +685,8 @@ namespace PELSAVEL.TopCoins
                                     };
                                     //下载图片
                                     using (WebResponse response = WebRequest.Create(newProduct.image).GetResponse())
+                                    using (Image img = Image.FromStream(response.GetResponseStream()))
                                     {
-                                        Image img = Image.FromStream(response.GetResponseStream());
                                         // The 100×100 thumbnail matches the 100-pixel row height set
                                         // in the constructor.
                                         newProduct.LocalImage = img.GetThumbnailImage(100, 100, null, IntPtr.Zero);
@@ -921,9 +921,6 @@ namespace PELSAVEL.TopCoins
         {
             if (btnStart.Text == "开始读取")
             {
-                dataGridView1.Rows.Clear();
-                allProducts.Clear();
-
                 btnStart.Focus();
                 if (thread == null)
                 {
@@ -936,6 +933,8 @@ namespace PELSAVEL.TopCoins
                 // match here.
                 if (thread.ThreadState == (ThreadState.Background | ThreadState.Unstarted) || thread.ThreadState == ThreadState.Stopped)
                 {
+                    dataGridView1.Rows.Clear();
+                    allProducts.Clear();
                     timer1.Stop();
                     timer1.Enabled = false;
                     thread = new Thread(new ParameterizedThreadStart(RefreshData));
