@@ -621,41 +621,23 @@ namespace PELSAVEL.TopCoins
 
                                 // An empty keyword skips this test. Otherwise it is a
                                 // case-sensitive substring match on the item title.
-                                if (!(para.Keywords == ""))
+                                if (para.Keywords != "" && !name.Contains(para.Keywords))
                                 {
-                                    if (name.Contains(para.Keywords))
-                                    {
-                                        isValidate = isValidate;
-                                    }
-                                    else
-                                    {
-                                        isValidate = false;
-                                    }
+                                    isValidate = false;
                                 }
 
                                 // The bounds are inclusive. A count that failed to parse is 0,
                                 // which the default minimum of 1 rejects.
-                                if (count >= para.MinCount && count <= para.MaxCount)
-                                {
-                                    isValidate = isValidate;
-                                }
-                                else
+                                if (count < para.MinCount || count > para.MaxCount)
                                 {
                                     isValidate = false;
                                 }
 
                                 // This compares the exact trimmed text left after "运费" is removed
                                 // from the freight label.
-                                if (para.IsFree)
+                                if (para.IsFree && freight != "包邮")
                                 {
-                                    if (freight == "包邮")
-                                    {
-                                        isValidate = isValidate;
-                                    }
-                                    else
-                                    {
-                                        isValidate = false;
-                                    }
+                                    isValidate = false;
                                 }
 
                                 // Sales text and the image download are only fetched for items
