@@ -659,7 +659,7 @@ namespace PELSAVEL.TopCoins
                                     {
                                         categoryname = cat.name,
                                         categoryid = categoryId,
-                                        url = child.SelectSingleNode("a").Attributes["href"].Value.ToString().Replace("&amp;", "&"),
+                                        url = child.SelectSingleNode("a").Attributes["href"].Value.Replace("&amp;", "&"),
                                         name = name,
                                         freight = freight,
                                         image = child.SelectSingleNode("a/img").Attributes["src"].Value,
@@ -778,7 +778,7 @@ namespace PELSAVEL.TopCoins
                     {
                         cat = new category()
                         {
-                            id = Regex.Match(node.Attributes["href"].Value.ToString(), @"category_id=(\d+)").Groups[1].Value.ToString(),
+                            id = Regex.Match(node.Attributes["href"].Value, @"category_id=(\d+)").Groups[1].Value,
                             name = node.InnerText.Replace("\t", "").Replace("\r", "").Replace("\n", "")
                         };
 
